@@ -88,7 +88,8 @@ namespace InstallerService
                 RegAsm = RegAsm.ToLower().Replace("framework", "framework64");
 
                 // obtain the path where install the ShellextendDLL
-                string Install_dir = System.IO.Path.GetDirectoryName(Context.Parameters["AssemblyPath"]);
+                // Mono's installutil hands the installer no Context: this assembly's folder is then the install folder.
+                string Install_dir = System.IO.Path.GetDirectoryName(Context != null ? Context.Parameters["AssemblyPath"] : GetType().Assembly.Location);
                 string TargetDllCom = System.IO.Path.Combine(Install_dir, "shellextenddll.dll");
 
 
@@ -98,9 +99,7 @@ namespace InstallerService
 
                 // save install path in registry
                 Microsoft.Win32.RegistryKey Registry_key = null;
-                // OpenSubKey returns null when the key is absent, so SetValue throws and the
-                // install folder is not recorded.
-                Registry_key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(@"Software\WELVEVEL\ZipBot", true);
+                Registry_key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\WELVEVEL\ZipBot");
 
                 Registry_key.SetValue("Install_Dir", Install_dir);
 
