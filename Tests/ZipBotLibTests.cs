@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using SellerStore;
 using Xunit;
 using ZipBotDll;
@@ -30,6 +31,8 @@ public class ZipBotLibTests : TrialTest
     [Fact]
     public void ARunRaisesStartAStepPerEntryAndEndEvenWhenItFails()
     {
+        // As in the console: no message loop, so the events come on the working thread.
+        SynchronizationContext.SetSynchronizationContext(null);
         ZipBotLib lib = new ZipBotLib();
         int max = -1, steps = 0, end = 1;
         lib.OnCompStart += (sender, e) => max = e.max;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Threading;
 using Microsoft.Win32;
 using SellerStore;
 
@@ -54,6 +55,11 @@ namespace ZipBotDll
         public int uses;
         private volatile bool compCancel = false;
         private volatile bool dcompCancel = false;
+        /// <summary>
+        /// The events go to the thread that made this ZipBotLib, where it has a message loop (the form's), since
+        /// the work runs on another thread; without one they are raised on the working thread.
+        /// </summary>
+        private SynchronizationContext context = SynchronizationContext.Current;
 
         public ZipBotLib()
         {
@@ -113,10 +119,7 @@ namespace ZipBotDll
                     entries[i] = Directory.Exists(sources[i]) ? Directory.GetFileSystemEntries(sources[i], "*", SearchOption.AllDirectories) : new string[] { sources[i] };
                     max += entries[i].Length;
                 }
-                if (OnCompStart != null)
-                {
-                    OnCompStart(this, new ActionMaxEventArgs(max));
-                }
+                Raise(OnCompStart, this, new ActionMaxEventArgs(max));
                 for (int i = 0; i < sources.Length && !compCancel; i++)
                 {
                     bool folder = Directory.Exists(sources[i]);
@@ -140,10 +143,7 @@ namespace ZipBotDll
                             {
                                 zip.CreateEntryFromFile(entry, entryName);
                             }
-                            if (OnCompIncrement != null)
-                            {
-                                OnCompIncrement(this, new ActionIncrementEventArgs());
-                            }
+                            Raise(OnCompIncrement, this, new ActionIncrementEventArgs());
                         }
                     }
                 }
@@ -152,10 +152,7 @@ namespace ZipBotDll
             {
                 result = -1;
             }
-            if (OnCompEnd != null)
-            {
-                OnCompEnd(this, result);
-            }
+            Raise(OnCompEnd, this, result);
             return result;
         }
 
@@ -179,10 +176,7 @@ namespace ZipBotDll
                     zips.Add(ZipFile.OpenRead(path));
                     max += zips[zips.Count - 1].Entries.Count;
                 }
-                if (OnDcompStart != null)
-                {
-                    OnDcompStart(this, new ActionMaxEventArgs(max));
-                }
+                Raise(OnDcompStart, this, new ActionMaxEventArgs(max));
                 for (int i = 0; i < paths.Length && !dcompCancel; i++)
                 {
                     string folder = Path.Combine(replaceDir ?? Path.GetDirectoryName(Path.GetFullPath(paths[i])), Path.GetFileNameWithoutExtension(paths[i]));
@@ -199,10 +193,7 @@ namespace ZipBotDll
                         {
                             entry.ExtractToFile(target, true);
                         }
-                        if (OnDcompIncrement != null)
-                        {
-                            OnDcompIncrement(this, new ActionIncrementEventArgs());
-                        }
+                        Raise(OnDcompIncrement, this, new ActionIncrementEventArgs());
                     }
                 }
             }
@@ -217,11 +208,24 @@ namespace ZipBotDll
                     zip.Dispose();
                 }
             }
-            if (OnDcompEnd != null)
-            {
-                OnDcompEnd(this, result);
-            }
+            Raise(OnDcompEnd, this, result);
             return result;
+        }
+
+        private void Raise(Delegate handler, params object[] args)
+        {
+            if (handler == null)
+            {
+                return;
+            }
+            if (context != null)
+            {
+                context.Post(delegate { handler.DynamicInvoke(args); }, null);
+            }
+            else
+            {
+                handler.DynamicInvoke(args);
+            }
         }
 
         /// <summary>
