@@ -17,6 +17,15 @@ public class EncryptionUtilsTests
     }
 
     [Fact]
+    public void BlackBoxRefusesAValueAtOrAboveNAndReducesALargeBase()
+    {
+        BlackBox box = new BlackBox();
+        box.generateVars(29, 41, 3);
+        Assert.Null(box.encode(BitConverter.GetBytes((ushort)1189)));
+        Assert.Equal(box.oldEncode((4294967296 + 5) % 1189), box.oldEncode(4294967296 + 5));
+    }
+
+    [Fact]
     public void RijndaelEnhancedRoundTripsWithTheKeyCommandsArguments()
     {
         RijndaelEnhanced rijn = new RijndaelEnhanced("PASSPHRASE_PLACEHOLDER", "IV_PLACEHOLDER16", RijndaelEnhanced.MIN_ALLOWED_SALT_LEN, RijndaelEnhanced.MAX_ALLOWED_SALT_LEN, 64);

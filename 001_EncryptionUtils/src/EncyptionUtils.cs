@@ -31,7 +31,8 @@ namespace EncryptionUtils {
 
         private ulong modpow(ulong b, long e, long m) {
             //Prevent ambiguous math operations
-            ulong B = (ulong)b;
+            // Reduced first: a base of 2^32 or more would make B * B wrap.
+            ulong B = (ulong)b % (ulong)m;
             ulong E = (ulong)e;
             ulong M = (ulong)m;
             ulong result = 1;
@@ -71,6 +72,10 @@ namespace EncryptionUtils {
             } else {
                 return null;
             }
+            // A value at or above n would come back reduced modulo n, so it cannot be encoded.
+            if (num >= (ulong)n) {
+                return null;
+            }
             return BitConverter.GetBytes(modpow(num, e, n));
         }
 
@@ -95,6 +100,9 @@ namespace EncryptionUtils {
             e = E;
             b = findLcm(p1 - 1, p2 - 1);
             gcd = findGcd(e, b);
+            if (gcd != 1) {
+                throw new ArgumentException("E must share no factor with the lcm of P1 - 1 and P2 - 1.");
+            }
 
             d = lastX;
             long i = 0;
