@@ -47,9 +47,9 @@ namespace InstallerService
             {
                 string DotNetRootDir = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory();
                 string RegAsm = System.IO.Path.Combine(DotNetRootDir, "regasm.exe");
-                // Lower-cases the whole path, then points it at the 64-bit Framework folder, so
-                // the 64-bit regasm registers the library.
-                RegAsm = RegAsm.ToLower().Replace("framework", "framework64");
+                // Lower-cases the whole path, then points a 32-bit Framework folder at the 64-bit
+                // one, so the 64-bit regasm registers the library.
+                RegAsm = RegAsm.ToLower().Replace(@"\framework\", @"\framework64\");
 
 
                 Microsoft.Win32.RegistryKey Registry_key = null;
@@ -66,6 +66,12 @@ namespace InstallerService
                 // calls regasm to uninstall the shellextenddll.dll from GAC
 
                 SpawnProcessResult Res1 = SpawnProcess.runProgram2(RegAsm, " \"" + TargetDllCom + "\" /unregister ", DotNetRootDir, false);
+                // Waits for regasm, so the library is still there while it unregisters, and the icons refresh after it.
+                if (Res1.proc != null)
+                {
+                    Res1.proc.WaitForExit();
+                    Res1.proc.Close();
+                }
 
 
                 // Refresh icons
@@ -85,7 +91,7 @@ namespace InstallerService
 
                 string DotNetRootDir = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory();
                 string RegAsm = System.IO.Path.Combine(DotNetRootDir, "regasm.exe");
-                RegAsm = RegAsm.ToLower().Replace("framework", "framework64");
+                RegAsm = RegAsm.ToLower().Replace(@"\framework\", @"\framework64\");
 
                 // obtain the path where install the ShellextendDLL
                 // Mono's installutil hands the installer no Context: this assembly's folder is then the install folder.
@@ -96,6 +102,11 @@ namespace InstallerService
                 // calls regasm to register the shellextenddll.dll in GAC
 
                 SpawnProcessResult Res1 = SpawnProcess.runProgram2(RegAsm, "\"" + TargetDllCom + "\"", DotNetRootDir, false);
+                if (Res1.proc != null)
+                {
+                    Res1.proc.WaitForExit();
+                    Res1.proc.Close();
+                }
 
                 // save install path in registry
                 Microsoft.Win32.RegistryKey Registry_key = null;
