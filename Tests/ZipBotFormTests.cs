@@ -111,6 +111,8 @@ public class ZipBotFormTests : TrialTest
         string data = MakeFolder("data");
         OnFormThread(() =>
         {
+            // The run's events must reach the panels on the form's thread, not the working one.
+            Control.CheckForIllegalCrossThreadCalls = true;
             using (Form form = new ZipBot.ZipBot())
             {
                 form.Show();

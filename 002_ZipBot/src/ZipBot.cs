@@ -217,6 +217,7 @@ namespace ZipBot
               prch = new PurchaseDialog(this.zipbotlib);         
               prch.StartPosition = FormStartPosition.CenterParent;
               prch.ShowDialog(this);
+              prch.Dispose();
         }
 		
 		private void zipbotlib_OnDcompEnd(object sender, int e)
@@ -360,6 +361,7 @@ namespace ZipBot
             abd = new AboutDialog();
             abd.StartPosition = FormStartPosition.CenterParent;
             abd.ShowDialog(this);
+            abd.Dispose();
 		}
         
         private void exit_Click(object sender, EventArgs e)
@@ -568,7 +570,7 @@ namespace ZipBot
         }
 
         /// <summary>
-        /// Any exception from decompression is swallowed, so a failure shows no message.
+        /// Any exception from decompression is shown, as handleCompress shows it.
         /// </summary>
         private void handleDecompress()
         {
@@ -582,9 +584,9 @@ namespace ZipBot
                         MessageBox.Show("Error encountered during decompression operation.");
                 }
             }
-            catch
+            catch (Exception e)
             {
-
+                MessageBox.Show(e.Message + " " + e.StackTrace);
             }
         }
 	}
