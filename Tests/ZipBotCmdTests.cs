@@ -44,6 +44,16 @@ public class ZipBotCmdTests : TrialTest
     }
 
     [Fact]
+    public void AFailedDecompressionPrintsItsErrorAndExitsWithOne()
+    {
+        string bad = Path.Combine(dir, "bad.zip");
+        File.WriteAllText(bad, "not a zip");
+        Assert.Contains("Error encountered during decompression operation.", Run("-d", "-s", bad, "-e", dir));
+        Assert.Equal(1, Environment.ExitCode);
+        Environment.ExitCode = 0;
+    }
+
+    [Fact]
     public void GiveMeAKeyWritesItsFileAndLeavesTheTrial()
     {
         Directory.SetCurrentDirectory(dir);

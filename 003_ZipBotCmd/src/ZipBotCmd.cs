@@ -109,7 +109,11 @@ namespace ZipBotCmd
 								return;
 							}
 							zlib.replaceDir = dest;
-							zlib.Compress(new String[] { source });
+							if (zlib.Compress(new String[] { source }) == -1)
+							{
+								Console.WriteLine("Error encountered during compression operation.");
+								Environment.ExitCode = 1;
+							}
 						}
 						else
 						{
@@ -124,7 +128,11 @@ namespace ZipBotCmd
 								return;
 							}
 							zlib.replaceDir = dest;
-							zlib.DeCompress(new String[] { source });
+							if (zlib.DeCompress(new String[] { source }) == -1)
+							{
+								Console.WriteLine("Error encountered during decompression operation.");
+								Environment.ExitCode = 1;
+							}
 						}
 					}
 					else
@@ -134,9 +142,11 @@ namespace ZipBotCmd
 					}
 				}
 			}
-			catch
+			catch (Exception e)
 			{
 				Console.WriteLine("Unhandled error encountered.  Exiting...");
+				Console.WriteLine(e.Message);
+				Environment.ExitCode = 1;
 			}
 		}
 
