@@ -32,7 +32,7 @@ namespace EncryptionUtils {
         private ulong modpow(ulong b, long e, long m) {
             //Prevent ambiguous math operations
             // Reduced first: a base of 2^32 or more would make B * B wrap.
-            ulong B = (ulong)b % (ulong)m;
+            ulong B = b % (ulong)m;
             ulong E = (ulong)e;
             ulong M = (ulong)m;
             ulong result = 1;
@@ -43,7 +43,7 @@ namespace EncryptionUtils {
                 E >>= 1;
                 B = (B * B) % M;
             }
-            return (ulong)result;
+            return result;
         }
 
         public void setVars(long P1, long P2, long N, long E, long D) {
