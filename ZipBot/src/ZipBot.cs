@@ -22,12 +22,12 @@ namespace ZipBot
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                c += value;
+                cancelHandlers += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                c -= value;
+                cancelHandlers -= value;
             }
         }
 
@@ -47,9 +47,9 @@ namespace ZipBot
         /// <summary>
         /// Backing delegate for OnCancel; OnClosing invokes it directly.
         /// </summary>
-        private CancelEventHandler c = null;
-        private AboutDialog abd = null;
-        private PurchaseDialog prch = null;
+        private CancelEventHandler cancelHandlers = null;
+        private AboutDialog aboutDialog = null;
+        private PurchaseDialog purchaseDialog = null;
         private ProgressBar compProgBar = null;
         private ProgressBar dcompProgBar = null;
 
@@ -111,8 +111,8 @@ namespace ZipBot
             zipbotlib.OnDcompEnd += new ZipBotLib.ActionEndEventHandler(zipbotlib_OnDcompEnd);
             zipbotlib.OnTrialOver += new ZipBotLib.TrialOver(zipbotlib_OnTrialOver);
 
-            c += new CancelEventHandler(zipbotlib.delOnCompCancel);
-            c += new CancelEventHandler(zipbotlib.delOnDcompCancel);
+            cancelHandlers += new CancelEventHandler(zipbotlib.delOnCompCancel);
+            cancelHandlers += new CancelEventHandler(zipbotlib.delOnDcompCancel);
 
             menu = new MainMenu();
             this.Menu = menu;
@@ -214,10 +214,10 @@ namespace ZipBot
         private void ShowPurchaseDialog()
         {
               // The dialog gets this form's ZipBotLib instance, not a new one.
-              prch = new PurchaseDialog(this.zipbotlib);         
-              prch.StartPosition = FormStartPosition.CenterParent;
-              prch.ShowDialog(this);
-              prch.Dispose();
+              purchaseDialog = new PurchaseDialog(this.zipbotlib);         
+              purchaseDialog.StartPosition = FormStartPosition.CenterParent;
+              purchaseDialog.ShowDialog(this);
+              purchaseDialog.Dispose();
         }
 		
 		private void zipbotlib_OnDcompEnd(object sender, int e)
@@ -358,10 +358,10 @@ namespace ZipBot
 		
         private void about_Click(object sender, EventArgs e)
 		{
-            abd = new AboutDialog();
-            abd.StartPosition = FormStartPosition.CenterParent;
-            abd.ShowDialog(this);
-            abd.Dispose();
+            aboutDialog = new AboutDialog();
+            aboutDialog.StartPosition = FormStartPosition.CenterParent;
+            aboutDialog.ShowDialog(this);
+            aboutDialog.Dispose();
 		}
         
         private void exit_Click(object sender, EventArgs e)
@@ -540,9 +540,9 @@ namespace ZipBot
             base.OnClosing (e);
 
             // Skipped when no handler is registered.
-            if (c != null)
+            if (cancelHandlers != null)
             {
-                this.c();
+                this.cancelHandlers();
             }
         }
 
