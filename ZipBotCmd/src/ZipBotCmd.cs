@@ -215,8 +215,8 @@ namespace ZipBotCmd
 
         static void Main(string[] args)
         {
-			ZipBotCmd zlib = new ZipBotCmd();
-			zlib.HandleRequest(args);
+			ZipBotCmd zipBotCmd = new ZipBotCmd();
+			zipBotCmd.HandleRequest(args);
         }
 	}
 }
