@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Diagnostics;
 
 namespace InstallerService
@@ -14,7 +13,7 @@ namespace InstallerService
         /// <returns>
         /// Returns the object SpawnProcessResult which has three attributes pid, proc, info:
         /// When pid is >=0, then the process was created, with a pid of the integer in pid, and the object in proc.
-        /// The string in info refelects the information about running the process, and may contain an exception.
+        /// The string in info reflects the information about running the process, and may contain an exception.
         /// When pid is <0, then the run was unsuccessful, and info will contain the exceptions.
         /// </returns>
         public static SpawnProcessResult runProgram2(string program, string working_directory)
@@ -47,7 +46,7 @@ namespace InstallerService
         /// <returns>
         /// Returns the object SpawnProcessResult which has three attributes pid, proc, info:
         /// When pid is >=0, then the process was created, with a pid of the integer in pid, and the object in proc.
-        /// The string in info refelects the information about running the process, and may contain an exception.
+        /// The string in info reflects the information about running the process, and may contain an exception.
         /// When pid is <0, then the run was unsuccessful, and info will contain the exceptions.
         /// </returns>
         public static SpawnProcessResult runProgram2(string program, string arguments, string working_directory, bool quotes)

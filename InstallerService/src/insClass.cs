@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using System.Configuration.Install;
 using System.IO;
-using System.Net.Sockets;
 using Microsoft.Win32;
 using System.Runtime.InteropServices;
 
