@@ -37,7 +37,7 @@ public class InstallerServiceTests
     [Fact]
     public void RunProgram2StartsAProgramThatKillProcessByIdEnds()
     {
-        SpawnProcessResult res = SpawnProcess.runProgram2("sleep", "30", Path.GetTempPath(), false);
+        SpawnProcessResult res = SpawnProcess.runProgram("sleep", "30", Path.GetTempPath(), false);
         Assert.True(res.pid > 0, res.info);
         Assert.False(res.proc.HasExited);
         SpawnProcess.KillProcessById(res.pid);
@@ -47,7 +47,7 @@ public class InstallerServiceTests
     [Fact]
     public void RunProgram2OfAMissingProgramGivesMinusOneAndTheError()
     {
-        SpawnProcessResult res = SpawnProcess.runProgram2("/no/such/program", Path.GetTempPath());
+        SpawnProcessResult res = SpawnProcess.runProgram("/no/such/program", Path.GetTempPath());
         Assert.Equal(-1, res.pid);
         Assert.Contains("/no/such/program", res.info);
         Assert.True(res.info.Length > "/no/such/program  \n".Length);

@@ -16,11 +16,11 @@ namespace InstallerService
         /// The string in info reflects the information about running the process, and may contain an exception.
         /// When pid is <0, then the run was unsuccessful, and info will contain the exceptions.
         /// </returns>
-        public static SpawnProcessResult runProgram2(string program, string working_directory)
+        public static SpawnProcessResult runProgram(string program, string working_directory)
         {
             // With empty arguments and no quotes, the program is started with Arguments set to a
             // single space.
-            return runProgram2(program, "", working_directory, false);
+            return runProgram(program, "", working_directory, false);
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace InstallerService
         /// The string in info reflects the information about running the process, and may contain an exception.
         /// When pid is <0, then the run was unsuccessful, and info will contain the exceptions.
         /// </returns>
-        public static SpawnProcessResult runProgram2(string program, string arguments, string working_directory, bool quotes)
+        public static SpawnProcessResult runProgram(string program, string arguments, string working_directory, bool quotes)
         {
             string output = "";
             SpawnProcessResult res = new SpawnProcessResult();

@@ -64,12 +64,12 @@ namespace InstallerService
 
                 // calls regasm to uninstall the shellextenddll.dll from GAC
 
-                SpawnProcessResult Res1 = SpawnProcess.runProgram2(RegAsm, " \"" + TargetDllCom + "\" /unregister ", DotNetRootDir, false);
+                SpawnProcessResult RegAsmResult = SpawnProcess.runProgram(RegAsm, " \"" + TargetDllCom + "\" /unregister ", DotNetRootDir, false);
                 // Waits for regasm, so the library is still there while it unregisters, and the icons refresh after it.
-                if (Res1.proc != null)
+                if (RegAsmResult.proc != null)
                 {
-                    Res1.proc.WaitForExit();
-                    Res1.proc.Close();
+                    RegAsmResult.proc.WaitForExit();
+                    RegAsmResult.proc.Close();
                 }
 
 
@@ -100,11 +100,11 @@ namespace InstallerService
 
                 // calls regasm to register the shellextenddll.dll in GAC
 
-                SpawnProcessResult Res1 = SpawnProcess.runProgram2(RegAsm, "\"" + TargetDllCom + "\"", DotNetRootDir, false);
-                if (Res1.proc != null)
+                SpawnProcessResult RegAsmResult = SpawnProcess.runProgram(RegAsm, "\"" + TargetDllCom + "\"", DotNetRootDir, false);
+                if (RegAsmResult.proc != null)
                 {
-                    Res1.proc.WaitForExit();
-                    Res1.proc.Close();
+                    RegAsmResult.proc.WaitForExit();
+                    RegAsmResult.proc.Close();
                 }
 
                 // save install path in registry
